@@ -105,7 +105,7 @@ namespace DoKeywords
                 {
                     WebClient client = new WebClient();
                     client.DownloadStringCompleted += new DownloadStringCompletedEventHandler(onCheckVersionDownloadComplete);
-                    client.DownloadStringAsync(new Uri("http://updates.example/DoKeywordsVer.txt"));
+                    client.DownloadStringAsync(new Uri(Properties.Settings.Default.UpdatesUrl));
                 }
                 catch(WebException e)
                 {
