@@ -86,7 +86,7 @@ namespace DoKeywords
         /// <summary>
         /// send a check-version request.
         /// </summary>
-        /// <param name="in_silent">if true there will be not message to user</param>
+        /// <param name="in_silent">if true the user is told only of a newer version</param>
         void checkVersionRequest(bool in_silent)
         {
             String lVerHeader = "Version=";
@@ -132,10 +132,9 @@ namespace DoKeywords
             }
             else
             {
-                if (!m_IsSilentTest)
+                int lLastVer = (e.Result != null) ? parseVersion(e.Result) : 0;
+                if (!m_IsSilentTest || (lLastVer > m_Version))
                 {
-                    int lLastVer = (e.Result != null) ? parseVersion(e.Result) : 0;
-
                     UpdatesAvailable lUpdatesDlg = new UpdatesAvailable();
                     if (lLastVer <= m_Version)
                     {
@@ -392,14 +391,14 @@ namespace DoKeywords
 
                 lProc.StartInfo.Arguments = (Properties.Settings.Default.RemoveAllExif ? "-all= " : "") + " -sep \", \"" +
                             ((Properties.Settings.Default.BackupOriginals && (!Properties.Settings.Default.RebuildTags)) ? "" : " -overwrite_original") +
-                            ((lTempTitle.Length > 0) ? " -IPTC:ObjectName<=" + lTempTitle : "") + // set the IPTC version
-                            ((lTempTitle.Length > 0) ? " -XMP:Title<=" + lTempTitle : "") + // set the XMP version
-                            ((lTempKeywords.Length > 0) ? " -MWG:Keywords<=" + lTempKeywords : "") +
-                            ((lTempCaption.Length > 0) ? " -MWG:Description<=" + lTempCaption : "") +
+                            ((lTempTitle.Length > 0) ? " -IPTC:ObjectName<=\"" + lTempTitle + "\"" : "") + // set the IPTC version
+                            ((lTempTitle.Length > 0) ? " -XMP:Title<=\"" + lTempTitle + "\"" : "") + // set the XMP version
+                            ((lTempKeywords.Length > 0) ? " -MWG:Keywords<=\"" + lTempKeywords + "\"" : "") +
+                            ((lTempCaption.Length > 0) ? " -MWG:Description<=\"" + lTempCaption + "\"" : "") +
 
-                            ((lTempCopyright.Length > 0) ? " -MWG:Copyright<=" + lTempCopyright : "") +
-                            ((lTempCreator.Length > 0) ? " -MWG:Creator<=" + lTempCreator : "") +
-                            ((lTempEMail.Length > 0) ? " -XMP:CreatorWorkEmail<=" + lTempEMail : "") +
+                            ((lTempCopyright.Length > 0) ? " -MWG:Copyright<=\"" + lTempCopyright + "\"" : "") +
+                            ((lTempCreator.Length > 0) ? " -MWG:Creator<=\"" + lTempCreator + "\"" : "") +
+                            ((lTempEMail.Length > 0) ? " -XMP:CreatorWorkEmail<=\"" + lTempEMail + "\"" : "") +
                             " " + lFN;
 
                 lProc.ErrorDataReceived += new DataReceivedEventHandler(write_ErrorDataReceived);
@@ -415,7 +414,7 @@ namespace DoKeywords
             }
             catch (Exception e)
             {
-                Console.WriteLine(e.Message);
+                addLogAsync(e.Message + "\n");
             }
         }
 
@@ -483,6 +482,7 @@ namespace DoKeywords
                 lProc.StartInfo.RedirectStandardInput = true;
                 lProc.StartInfo.RedirectStandardError = true;
                 lProc.StartInfo.UseShellExecute = false;
+                lProc.StartInfo.StandardOutputEncoding = System.Text.Encoding.UTF8; // exiftool prints its values as UTF-8
                 string lFN = (in_FileName.IndexOf(' ') == -1) ? in_FileName : '"' + in_FileName + '"';
                 lProc.StartInfo.Arguments = " -T -IPTC:ObjectName -XMP:Title -MWG:Description -MWG:Keywords -EXIF:DateTimeOriginal " + lFN;
                 
@@ -523,7 +523,7 @@ namespace DoKeywords
             }
             catch (Exception e)
             {
-                Console.WriteLine(e.Message);
+                addLogAsync(e.Message + "\n");
             }
             return outIsFound;
         }
