@@ -265,7 +265,7 @@ namespace DoKeywords
             btn_ToWrite.IsEnabled           = in_Enable;
             btn_Clear.IsEnabled             = in_Enable;
             btn_IstockCaption.IsEnabled     = in_Enable;
-            btn_ShatterCaption.IsEnabled    = in_Enable;
+            btn_ShutterCaption.IsEnabled    = in_Enable;
             btn_Validate.IsEnabled          = in_Enable;
             txb_Title.IsEnabled             = in_Enable;
             txb_Caption.IsEnabled           = in_Enable;
@@ -735,7 +735,7 @@ namespace DoKeywords
             txb_Caption.Text = lLocation + txb_Caption.Text + lEnd;
         }
 
-        private void btn_ShatterCaption_Click(object sender, RoutedEventArgs e)
+        private void btn_ShutterCaption_Click(object sender, RoutedEventArgs e)
         {
             IFormatProvider lFormat = new CultureInfo("en-US", true);
 
