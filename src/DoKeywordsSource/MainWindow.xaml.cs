@@ -151,7 +151,7 @@ namespace DoKeywords
         /// clean up the keywords from space and dot from the ends,
         /// and then remove duplicates
         /// </summary>
-        string cleanKeywords(string in_Text, bool in_RemoveDuplictaes, bool in_Sort)
+        string cleanKeywords(string in_Text, bool in_RemoveDuplicates, bool in_Sort)
         {
             String lOut = in_Text;
             lOut = lOut.Trim(new char[]{' ', '.'});
@@ -164,7 +164,7 @@ namespace DoKeywords
             string[] lSplitted = lOut.Split(',');
             List<string> lList = lSplitted.ToList<String>();
             
-            if (in_RemoveDuplictaes)
+            if (in_RemoveDuplicates)
             {
                 removeDuplicates(ref lList);
             }
@@ -368,13 +368,13 @@ namespace DoKeywords
                 if (Properties.Settings.Default.RebuildTags)
                 {                    
 
-                    Process lProc0 = buildProcess();
-                    lProc0.StartInfo.Arguments = " -all= -tagsfromfile @ -all:all" + (Properties.Settings.Default.BackupOriginals ? "" : " -overwrite_original") + " " + lFN;
-                    lProc0.Start();
-                    string lStrBuffer = lProc0.StandardError.ReadToEnd();
+                    Process lRebuildProc = buildProcess();
+                    lRebuildProc.StartInfo.Arguments = " -all= -tagsfromfile @ -all:all" + (Properties.Settings.Default.BackupOriginals ? "" : " -overwrite_original") + " " + lFN;
+                    lRebuildProc.Start();
+                    string lStrBuffer = lRebuildProc.StandardError.ReadToEnd();
                     addLogAsync(lStrBuffer);
-                    lProc0.WaitForExit();
-                    lProc0.Close();
+                    lRebuildProc.WaitForExit();
+                    lRebuildProc.Close();
                 }
 
                 Process lProc = buildProcess();
@@ -605,8 +605,7 @@ namespace DoKeywords
             lRd.Close();
             Console.Write(lRootXml);
             out_Title = out_Caption = out_Keywords = "";
-            IEnumerable<XElement> descendants = lRootXml.Elements();
-            foreach (var zElement in descendants)
+            foreach (var zElement in lRootXml.Elements())
             {
                 if (zElement.Name == "Title")
                 {
